@@ -140,7 +140,7 @@ namespace WindowsGame1
                 ICON_Rec.X = ICON_List[myCurrent_NoList[i]].X;
                 ICON_Rec.Y = ICON_List[myCurrent_NoList[i]].Y;
                 // Alpha is applied through the tint color.
-                sBatch.Draw(my, P_Rec, ICON_Rec, new Color(255, 255, 255, alpha), 0, Vector2.Zero, SpriteEffects.None, 1);
+                sBatch.Draw(my, P_Rec, ICON_Rec, new Color(255, 255, 255, (int)alpha), 0, Vector2.Zero, SpriteEffects.None, 1);
             }
             sBatch.End();
 
