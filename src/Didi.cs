@@ -12,8 +12,8 @@ namespace WindowsGame1
     /// </summary>
     class Didi
     {
-        const int didispeed = 8;//方向鍵移動速度  
-        const int Dexspeed = 6;//黑球移動速度  
+        const int didiSpeed = 8;//方向鍵移動速度  
+        const int ballSpeed = 6;//黑球移動速度  
         /// <summary>
         /// At 0 the rock rotation stays 0.
         /// </summary>
@@ -85,20 +85,20 @@ namespace WindowsGame1
             // below.
             if (k.IsKeyDown(Keys.Left))
             {
-                didiPos.X -= didispeed;
+                didiPos.X -= didiSpeed;
             }
             else if (k.IsKeyDown(Keys.Right))
             {
-                didiPos.X += didispeed;
+                didiPos.X += didiSpeed;
             }
 
             if (k.IsKeyDown(Keys.Up))
             {
-                didiPos.Y -= didispeed;
+                didiPos.Y -= didiSpeed;
             }
             else if (k.IsKeyDown(Keys.Down))
             {
-                didiPos.Y += didispeed;
+                didiPos.Y += didiSpeed;
             }
             #endregion
 
@@ -130,7 +130,7 @@ namespace WindowsGame1
             for (int i = DexPosList.Count - 1; i >= 0; i--)
             {
                 DexPosList[i].Position = new Vector2
-                    (DexPosList[i].Position.X - Dexspeed, DexPosList[i].Position.Y);
+                    (DexPosList[i].Position.X - dexSpeed, DexPosList[i].Position.Y);
                 DexPosList[i].Rotation += rockRotateSpeed;
                 Rectangle DexRectangle = new Rectangle
                     ((int)(DexPosList[i].Position.X - TDex.Width / 2),
@@ -170,7 +170,7 @@ namespace WindowsGame1
             for (int i = ballList.Count - 1; i >= 0; i--)
             {
                 // Balls move right 6 px per Update, the same speed at which rocks move left.
-                ballList[i] = new Vector2(ballList[i].X + Dexspeed, ballList[i].Y);
+                ballList[i] = new Vector2(ballList[i].X + ballSpeed, ballList[i].Y);
 
                 if (ballList[i].X > device.Viewport.Width)
                 {
