@@ -30,7 +30,7 @@ namespace WindowsGame1
 
         SpriteBatch sBatch;
         Vector2 didiPos;//didi位置  
-        Vector2 Dexpoint;//DEX入場點  
+        Vector2 dexOrigin;//隕石中心點  
         KeyboardState lastKeyboard;
 
         G2D_Sprite_Explore myExplore;  //存放黑爆炸集合
@@ -52,26 +52,26 @@ namespace WindowsGame1
 
         List<Dex> DexPosList = new List<Dex>();//存放隕石集合
 
-        float timeforDex = 0.3f;
+        float dexChance = 0.3f;
 
         Random random = new Random();
         #endregion
 
         //建構函式  
-        public Didi(Game game, Texture2D Tdidi1, Texture2D Tdex1, Texture2D Tball1)
+        public Didi(Game game, Texture2D didiTexture, Texture2D dexTexture, Texture2D ballTexture)
         {
             this.game = game;
             device = game.GraphicsDevice;
-            TDidi = Tdidi1;
-            TDex = Tdex1;
-            TBall = Tball1;
+            TDidi = didiTexture;
+            TDex = dexTexture;
+            TBall = ballTexture;
 
-            Viewport r = device.Viewport;
-            didiPos.X = r.Width / 2 - Tdidi1.Width / 2;
-            didiPos.Y = r.Height - Tdidi1.Height - 100;//didi位置初始化  
+            Viewport viewport = device.Viewport;
+            didiPos.X = viewport.Width / 2 - didiTexture.Width / 2;
+            didiPos.Y = viewport.Height - didiTexture.Height - 100;//didi位置初始化  
             // A center origin draws rocks centered on Position, matching their centered hit
             // rectangles.
-            Dexpoint = new Vector2(Tdex1.Width / 2, Tdex1.Height / 2);
+            dexOrigin = new Vector2(dexTexture.Width / 2, dexTexture.Height / 2);
             // The explosion sheet is 5 columns by 3 rows, giving 15 frames.
             myExplore = new G2D_Sprite_Explore(game, game.Content.Load<Texture2D>("Special2"), 5, 3);
         }
@@ -109,17 +109,17 @@ namespace WindowsGame1
             #endregion
 
             #region 隕石移動
-            //time決定出現頻率  
-            if (random.NextDouble() < timeforDex)
+            //dexChance決定出現頻率  
+            if (random.NextDouble() < dexChance)
             {
                 // There is about a 30% chance each Update, roughly 18 rocks per second at 60
                 // updates. Rocks enter with their center on the right edge, 30 px below the random
                 // y.
                 float x = (float)random.NextDouble() * (device.Viewport.Width - TDex.Width);
                 float y = (float)random.NextDouble() * (device.Viewport.Height - TDex.Height);
-                Dex r = new Dex();
-                r.Position = new Vector2(device.Viewport.Width, (y + 30));
-                DexPosList.Add(r);
+                Dex dex = new Dex();
+                dex.Position = new Vector2(device.Viewport.Width, (y + 30));
+                DexPosList.Add(dex);
             }
 
             Rectangle DidiRectangle = new Rectangle
@@ -158,10 +158,10 @@ namespace WindowsGame1
             {
                 // The ball's center starts 70 px below the player's top, horizontally centered on
                 // the player.
-                Vector2 rrr = new Vector2
+                Vector2 ballPos = new Vector2
                 ((int)didiPos.X + TDidi.Width / 2 - TBall.Width / 2,
                 (int)didiPos.Y - TBall.Height / 2 + 70);
-                ballList.Add(rrr);
+                ballList.Add(ballPos);
             }
 
             lastKeyboard = k;
@@ -224,7 +224,7 @@ namespace WindowsGame1
             foreach (Dex f in DexPosList)//畫隕石  
             {
                 sBatch.Draw(TDex, f.Position, null, Color.White,
-                f.Rotation, Dexpoint, 1.0f, SpriteEffects.None, Layerdepth);
+                f.Rotation, dexOrigin, 1.0f, SpriteEffects.None, Layerdepth);
                 Layerdepth += .001f;
             }
 
