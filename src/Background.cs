@@ -11,7 +11,7 @@ namespace WindowsGame1
         Game game;
 
         GraphicsDevice device;   //顯卡  
-        Texture2D BG_Texture;    //raider圖檔  
+        Texture2D BG_Texture;    //背景圖檔  
         SpriteBatch sBatch;      //劇團  
 
         private float OX = 0;
@@ -35,22 +35,22 @@ namespace WindowsGame1
             if (sBatch == null) return;
 
             //圖片貼到螢幕執行要做的  
-            int r = device.Viewport.Width;
-            int l = device.Viewport.Height;
+            int width = device.Viewport.Width;
+            int height = device.Viewport.Height;
 
             sBatch.Begin(SpriteSortMode.Immediate,BlendState.AlphaBlend);
 
             // Starting at -1 and running to width / texture width inclusive adds a spare tile on
             // each side. An 800 px viewport with a 256 px texture gives i = -1..3.
-            for (int i = -1; i <= r / BG_Texture.Width; i++)
-                for (int j = -1; j <= l / BG_Texture.Height; j++)
+            for (int i = -1; i <= width / BG_Texture.Width; i++)
+                for (int j = -1; j <= height / BG_Texture.Height; j++)
                 {
                     // C# % keeps the sign of OX, so the offset stays in (-Width, 0] and repeats
                     // every texture width.
-                    Vector2 D = new Vector2(i * BG_Texture.Width + OX % BG_Texture.Width,
+                    Vector2 tilePos = new Vector2(i * BG_Texture.Width + OX % BG_Texture.Width,
                         j * BG_Texture.Height + OY % BG_Texture.Height);
 
-                    sBatch.Draw(BG_Texture, D, Color.White);
+                    sBatch.Draw(BG_Texture, tilePos, Color.White);
                 }
             sBatch.End();
         }
