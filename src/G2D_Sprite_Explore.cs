@@ -44,7 +44,7 @@ namespace WindowsGame1
         public void AddPos(Vector2 pos)
         {
             myPosList.Add(pos);
-            myCurrent_NoList.Add((short)(0));
+            myCurrent_NoList.Add(0);
         }
 
         /// <summary>

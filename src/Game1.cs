@@ -45,7 +45,7 @@ namespace WindowsGame1
             // target must exist before the first Draw.
             lifebar.Initialize();
             // This uses integer division. With an 800 px window, 800/7 - 200/7 = 114 - 28 = 86.
-            lifebar.Pos = new Vector2((float)(graphics.GraphicsDevice.Viewport.Width / 7 - lifebar.barWidth / 7), 10);
+            lifebar.Pos = new Vector2(graphics.GraphicsDevice.Viewport.Width / 7 - lifebar.barWidth / 7, 10);
             base.Initialize();
         }
 

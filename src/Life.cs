@@ -48,7 +48,7 @@ namespace WindowsGame1
 
             // This writes back into score, so the field stays in 0..max after each Draw. max must
             // not be zero. For example, 200 * 57 / 200 fills 57 px of the bar.
-            score = (int)MathHelper.Clamp(score, 0, max);//限制數值的範圍
+            score = MathHelper.Clamp(score, 0, max);//限制數值的範圍
 
             sBatch.Begin();
             //畫進度條的背景，也就是寬度為 barWidth，顏色為 BackColor 的長方形  
