@@ -66,7 +66,7 @@ namespace WindowsGame1
             sBatch.DrawString(Font1, ShowStr, FontPos, Color.White, 0, Origin, 1.0f, SpriteEffects.None, 0);
             sBatch.End();
 
-            base.Update(gameTime);
+            base.Draw(gameTime);
 
         }
     }
