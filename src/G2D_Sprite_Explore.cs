@@ -11,7 +11,7 @@ namespace WindowsGame1
     /// </summary>
     public class G2D_Sprite_Explore : DrawableGameComponent
     {
-        Texture2D my;
+        Texture2D texture;
 
         List<Point> ICON_List = new List<Point>();//受處理影像的啦一的位置  
 
@@ -37,7 +37,7 @@ namespace WindowsGame1
         // ------------ 依照與影像內容的對照來決定要傳入什麼數值 ------------- 
 
         // game 指的是 Game1 這個類別的執行個體  
-        // my 指的是爆炸圖  
+        // texture 指的是爆炸圖  
         // col 爆炸圖中的爆炸總行數  
         // row 爆炸圖中的爆炸總列數  
 
@@ -55,15 +55,15 @@ namespace WindowsGame1
             get { return this.ICON_List.Count; }
         }
 
-        public G2D_Sprite_Explore(Game game, Texture2D my, short col, short row) :
+        public G2D_Sprite_Explore(Game game, Texture2D texture, short col, short row) :
             base(game)
         {
-            this.my = my;
+            this.texture = texture;
             Point ICON_POS = new Point();
             // Integer division drops leftover pixels. ICON_List is row-major, so frame n sits at
             // column n % col and row n / col. A 5 by 3 sheet gives 15 frames.
-            this.ICON_Size.X = my.Width / col;
-            this.ICON_Size.Y = my.Height / row;
+            this.ICON_Size.X = texture.Width / col;
+            this.ICON_Size.Y = texture.Height / row;
 
             // 依照影像內容的特性來傳入圖片左上角的位置  
             // row 決定 Y 的總數量  
@@ -140,7 +140,7 @@ namespace WindowsGame1
                 ICON_Rec.X = ICON_List[myCurrent_NoList[i]].X;
                 ICON_Rec.Y = ICON_List[myCurrent_NoList[i]].Y;
                 // Alpha is applied through the tint color.
-                sBatch.Draw(my, P_Rec, ICON_Rec, new Color(255, 255, 255, (int)alpha), 0, Vector2.Zero, SpriteEffects.None, 1);
+                sBatch.Draw(texture, P_Rec, ICON_Rec, new Color(255, 255, 255, (int)alpha), 0, Vector2.Zero, SpriteEffects.None, 1);
             }
             sBatch.End();
 
